@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KBiEnDotBD;
 using KBiEnDotWCF;
 using Xunit;
 
