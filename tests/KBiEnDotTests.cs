@@ -6,30 +6,22 @@ using Xunit;
 
 namespace KBiEnDotBD.Tests
 {
-	public class KBiEnDotTests : IDisposable
+	public class KBiEnDotTests
 	{
 		#region Variables
 
 		private const string Direccion = "net.tcp://localhost:8191/KBiEnDotWCF";
-		private readonly KBiEnDot kbiendot;
+		private static readonly KBiEnDot kbiendot;
 		private object ownerData = null;
 
 		#endregion
 
 		#region Preparacion
+		// Una sola sesion para todas las pruebas: el WCF de Mono pierde la conexion que llega mientras se cierra otra del mismo puerto.
 		static KBiEnDotTests()
 		{
 			Servidor.Abrir(Direccion);
-		}
-
-		public KBiEnDotTests()
-		{
 			kbiendot = Conectar("localhost:8191");
-		}
-
-		public void Dispose()
-		{
-			kbiendot.Dispose();
 		}
 
 		private static KBiEnDot Conectar(string servidor)
@@ -42,7 +34,7 @@ namespace KBiEnDotBD.Tests
 			return cliente;
 		}
 
-		private object[] Sql(params object[] sentencia)
+		private static object[] Sql(params object[] sentencia)
 		{
 			object datos;
 			string error;
@@ -56,10 +48,10 @@ namespace KBiEnDotBD.Tests
 		{
 			object datos;
 			string error;
-			Assert.Equal(0, kbiendot.ProgramLogin(new object[] { "ana" }, out datos, out error));
-			Assert.Equal(new object[] { "ana" }, datos);
 			Assert.Equal(1, kbiendot.ProgramLogin(new object[] { "" }, out datos, out error));
 			Assert.Equal("Usuario requerido", error);
+			Assert.Equal(0, kbiendot.ProgramLogin(new object[] { "ana" }, out datos, out error));
+			Assert.Equal(new object[] { "ana" }, datos);
 		}
 
 		[Fact]

@@ -44,6 +44,8 @@ namespace KBiEnDotWCF
 			ServiceHost host = new ServiceHost(typeof(Servidor));
 			TiposConocidosBehavior.Aplicar(host.AddServiceEndpoint(typeof(IKBiEnDotWCF), new NetTcpBinding(SecurityMode.None), direccion));
 			host.Open();
+			// El WCF de Mono pierde la conexion que llega mientras arranca su ciclo de escucha.
+			System.Threading.Thread.Sleep(1000);
 			return host;
 		}
 		#endregion
