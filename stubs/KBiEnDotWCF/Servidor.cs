@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using Mono.Data.Sqlite;
 using KactusDiscovery;
 using KBiEnDotBD.ServiceReference;
@@ -27,7 +28,7 @@ namespace KBiEnDotWCF
 			string direccion = args.Length > 0 ? args[0] : "net.tcp://localhost:8091/KBiEnDotWCF";
 			Abrir(direccion);
 			Console.WriteLine("KBiEnDotWCF escuchando en " + direccion);
-			System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+			Thread.Sleep(Timeout.Infinite);
 		}
 
 		public static ServiceHost Abrir(string direccion)
@@ -45,7 +46,7 @@ namespace KBiEnDotWCF
 			TiposConocidosBehavior.Aplicar(host.AddServiceEndpoint(typeof(IKBiEnDotWCF), new NetTcpBinding(SecurityMode.None), direccion));
 			host.Open();
 			// El WCF de Mono pierde la conexion que llega mientras arranca su ciclo de escucha.
-			System.Threading.Thread.Sleep(1000);
+			Thread.Sleep(1000);
 			return host;
 		}
 		#endregion
