@@ -84,16 +84,10 @@ namespace KBiEnDotBD
 
 				return ObjToReturn;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException ex)
 			{
 				this.InicializaServer();
-				object ObjToReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-				if (ObjToReturn == null)
-					return DBNull.Value;
-
-				return ObjToReturn;
-
+				throw new COMException(ex.GetType().FullName + Message);
 			}
 			catch (Exception ex)
 			{
@@ -520,13 +514,10 @@ namespace KBiEnDotBD
 				pDataOUT = arrDataOut;
 				return RetVal;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException ex)
 			{     
                 InicializaServer();
-				arrDataIN = (object[])pDataIN;
-				RetVal = com.EjecutarSQL(arrDataIN, out arrDataOut, out pStError);
-				pDataOUT = arrDataOut;
-				return RetVal;
+				throw new COMException(ex.GetType().FullName + "  " + Message);
 			}
 			catch (Exception ex)
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KBiEnDotWCF;
@@ -41,6 +42,14 @@ namespace KBiEnDotBD.Tests
 			Assert.Equal(0, kbiendot.EjecutarSQL(sentencia, out datos, out error));
 			return (object[])datos;
 		}
+
+		// Tabla cuyo insert tarda mas de lo que el canal espera la respuesta.
+		private static void TablaLenta(string tabla)
+		{
+			Sql("create table " + tabla + "(id)");
+			Sql("create trigger " + tabla + "_lento after insert on " + tabla + " begin select count(*) from (with recursive c(x) as (select 1 union all select x + 1 from c where x < 5000000) select x from c); end");
+			((IContextChannel)typeof(KBiEnDot).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kbiendot)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+		}
 		#endregion
 
 		[Fact]
@@ -72,6 +81,10 @@ namespace KBiEnDotBD.Tests
 			string error;
 			Assert.Equal(1, kbiendot.EjecutarSQL(new object[] { "select * from no_existe" }, out datos, out error));
 			Assert.Contains("no such table", error);
+
+			TablaLenta("sql_lenta");
+			Assert.Throws<COMException>(() => kbiendot.EjecutarSQL(new object[] { "insert into sql_lenta values(1)" }, out datos, out error));
+			Assert.Single(Sql("select * from sql_lenta"));
 		}
 
 		[Fact]
@@ -154,6 +167,10 @@ namespace KBiEnDotBD.Tests
 			Assert.Equal(1, errores);
 			Assert.Single((object[])resultado);
 			Assert.Equal(3, Sql("select * from pedidos").Length);
+
+			TablaLenta("pedidos_lentos");
+			Assert.Throws<COMException>(() => kbiendot.AS_ApplyUpdates("pedidos_lentos", new object[] { new object[] { 1 } }, -1, out errores, ref ownerData));
+			Assert.Single(Sql("select * from pedidos_lentos"));
 		}
 
 		[Fact]
@@ -176,6 +193,7 @@ namespace KBiEnDotBD.Tests
 			host = Servidor.Abrir(otra);
 			object datos;
 			string error;
+			Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
 			Assert.Equal(0, cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
 			host.Close();
 

@@ -17,7 +17,7 @@ namespace KactusDiscovery
 		#region Constructor
 		public ServiceWrapper(string valueA, string valueB)
 		{
-			ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+			ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
 			TiposConocidosBehavior.Aplicar(fabrica.Endpoint);
 			channel = fabrica.CreateChannel();
 		}

@@ -43,7 +43,7 @@ namespace KBiEnDotWCF
 				}
 			}
 			ServiceHost host = new ServiceHost(typeof(Servidor));
-			TiposConocidosBehavior.Aplicar(host.AddServiceEndpoint(typeof(IKBiEnDotWCF), new NetTcpBinding(SecurityMode.None), direccion));
+			TiposConocidosBehavior.Aplicar(host.AddServiceEndpoint(typeof(IKBiEnDotWCF), new NetTcpBinding(SecurityMode.Transport), direccion));
 			host.Open();
 			// El WCF de Mono pierde la conexion que llega mientras arranca su ciclo de escucha.
 			Thread.Sleep(1000);
