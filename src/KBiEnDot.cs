@@ -20,8 +20,8 @@ namespace KBiEnDotBD
 		object g_data_in, g_data_out;
 		string g_Txterror;
 
-		string g_valueA;
-		string g_valueB;
+		string g_servidor;
+		string g_servicio;
 
 		#endregion
 
@@ -34,7 +34,7 @@ namespace KBiEnDotBD
 		#region Metodos Privados
 		private void InicializaServer()
 		{
-			this.Set_Appserver(g_valueA, g_valueB);
+			this.Set_Appserver(g_servidor, g_servicio);
 			if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 				throw new COMException(g_Txterror);
 		}
@@ -42,12 +42,12 @@ namespace KBiEnDotBD
 
 		#region Metodos Publicos
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string pStServidor, string pStServicio)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_servidor = pStServidor;
+			g_servicio = pStServicio;
 
-            com = new ServiceWrapper<ServiceReference.IKBiEnDotWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKBiEnDotWCF>(pStServidor, pStServicio).Channel;
 		}
 		#endregion
 

@@ -15,9 +15,9 @@ namespace KactusDiscovery
 		#endregion
 
 		#region Constructor
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string servidor, string servicio)
 		{
-			ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+			ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
 			TiposConocidosBehavior.Aplicar(fabrica.Endpoint);
 			channel = fabrica.CreateChannel();
 		}
