@@ -57,7 +57,7 @@ namespace KBiEnDotBD
 
 		#endregion
 
-		#region Implentacion Midas
+		#region Implementacion Midas
 
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
@@ -443,8 +443,7 @@ namespace KBiEnDotBD
 			try
 			{
 				object[] arrData = (object[])pDataIN;
-				int retVal = com.GenerarRMT(arrData);
-				return retVal;
+				return com.GenerarRMT(arrData);
 			}
 			catch (FaultException ex)
 			{
